@@ -27,6 +27,8 @@ namespace BrilaLix.Common
         {
             Title = Strings.ProductDisplayName;
             WindowStyle = WindowStyle.None;
+            BorderBrush = Brushes.Gray;
+            BorderThickness = new Thickness(1);
             ResizeMode = ResizeMode.NoResize;
             SizeToContent = SizeToContent.WidthAndHeight;
             WindowStartupLocation = WindowStartupLocation.CenterOwner;

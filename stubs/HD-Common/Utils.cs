@@ -153,7 +153,10 @@ namespace BrilaLix.Common
                         {
                             request.Method = "POST";
                             byte[] body = Encoding.UTF8.GetBytes(data);
-                            request.GetRequestStream().Write(body, 0, body.Length);
+                            using (Stream stream = request.GetRequestStream())
+                            {
+                                stream.Write(body, 0, body.Length);
+                            }
                         }
                         using (WebResponse response = request.GetResponse())
                         using (StreamReader reader = new StreamReader(response.GetResponseStream()))
