@@ -49,13 +49,13 @@ namespace BrilaLix.MultiInstanceManager
             mCurrentMutedState = mDisableAudioCheckbox.IsChecked.Value;
 
             //Init FPS slider
-            mCustomFPSSlider.Minimum = mMinFPS;
-            mCustomFPSSlider.Maximum = mMaxFPS;
             // Kept in the field as well as the slider, because saving writes this field rather
             // than reading the slider.
             mCurrentFPSSliderValue = RegistryManager.Instance.CommonFPS;
-            mCustomFPSSlider.Value = RegistryManager.Instance.CommonFPS;
             mCurrentFPSSliderTextBlock.Text = mCurrentFPSSliderValue.ToString();
+            mCustomFPSSlider.Minimum = mMinFPS;
+            mCustomFPSSlider.Maximum = mMaxFPS;
+            mCustomFPSSlider.Value = RegistryManager.Instance.CommonFPS;
 
             // The checkbox means "disable", so it is the inverse of the stored auto-show flag.
             mDisableGameControlCheckbox.IsChecked = !RegistryManager.Instance.IsAutoShowGuidance;
