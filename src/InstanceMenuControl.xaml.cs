@@ -191,6 +191,7 @@ namespace BrilaLix.MultiInstanceManager
             // Otherwise the indexer throws.
             ParentWindow.sDictForWaitingThreads[mVmName].Abort();
             ParentWindow.sDictForWaitingThreads.Remove(mVmName);
+            MultiInstanceManager.Instance.UpdateDisplayName -= SetInstanceName;
         }
 
         private void EditInstanceName_MouseUp(object sender, MouseButtonEventArgs e)
@@ -205,6 +206,11 @@ namespace BrilaLix.MultiInstanceManager
         // SAVE THE INSTANCE NAME HERE
         private void InstanceName_LostFocus(object sender, RoutedEventArgs e)
         {
+            // A box that was never put in edit mode holds no change to save.
+            if (mInstanceName.IsReadOnly)
+            {
+                return;
+            }
             // An empty name is never saved. The field reverts to the name from before editing
             // began.
             if (string.IsNullOrEmpty(mInstanceName.Text))
@@ -349,10 +355,11 @@ namespace BrilaLix.MultiInstanceManager
                                 // exits. If the process dies while holding the lock, WaitOne
                                 // throws AbandonedMutexException, but this thread still gains
                                 // ownership. Either way the code below runs as "client closed".
-                                clientMutex.WaitOne(Timeout.Infinite);
+                                owned = clientMutex.WaitOne(Timeout.Infinite);
                             }
                             catch (AbandonedMutexException es)
                             {
+                                owned = true;
                                 Logger.Warning("Could not check if vm is running." + es.Message);
                             }
                             catch (Exception ex)
@@ -411,12 +418,15 @@ namespace BrilaLix.MultiInstanceManager
                 catch (Exception e2)
                 {
                     // Any exception ends the watcher for good, including the abort issued by
-                    // DeleteInstance. The mutex is let go here so it is not left held by this
-                    // process.
+                    // DeleteInstance. The mutex is let go here, when this thread owns it, so it is
+                    // not left held by this process. An abort during the wait leaves it unowned.
                     Logger.Error("Exception in updating state based on the player running: " + e2.ToString());
                     if (clientMutex != null)
                     {
-                        clientMutex.ReleaseMutex();
+                        if (owned)
+                        {
+                            clientMutex.ReleaseMutex();
+                        }
                         clientMutex.Close();
                         clientMutex = null;
                     }
