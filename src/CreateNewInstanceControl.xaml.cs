@@ -253,9 +253,9 @@ namespace BrilaLix.MultiInstanceManager
             {
 
                 // Changes made in code, such as SelectedIndex = 0 in AddVmNamesToComboBox, happen
-                // with the drop-down closed and are ignored here. Only a pick from the open list
-                // reloads the clone defaults.
-                if (!comboBox.IsDropDownOpen)
+                // with the drop-down closed and no keyboard focus, and are ignored here. Only a
+                // pick from the open list or by keys reloads the clone defaults.
+                if (!comboBox.IsDropDownOpen && !comboBox.IsKeyboardFocusWithin)
                 {
                     return;
                 }
@@ -279,7 +279,7 @@ namespace BrilaLix.MultiInstanceManager
             if (Oem.Instance.ChangePerformanceSettingOnInstanceCountChange)
             {
                 var comboBox = sender as ComboBox;
-                if (comboBox != null && comboBox.IsDropDownOpen)
+                if (comboBox != null && (comboBox.IsDropDownOpen || comboBox.IsKeyboardFocusWithin))
                 {
                     int num;
                     // When the CPU/RAM box is at index 3, the user's choice is kept and the batch
@@ -316,7 +316,7 @@ namespace BrilaLix.MultiInstanceManager
             if (Oem.Instance.ChangePerformanceSettingOnInstanceCountChange)
             {
                 var comboBox = sender as ComboBox;
-                if (comboBox != null && comboBox.IsDropDownOpen)
+                if (comboBox != null && (comboBox.IsDropDownOpen || comboBox.IsKeyboardFocusWithin))
                 {
                     int num;
                     if (mPerformanceSettingsFreshInstance.mCPURAMComboBox.SelectedIndex != 3

@@ -264,10 +264,12 @@ namespace BrilaLix.MultiInstanceManager
 
         private void BuildCPURAMComboProperties()
         {
-            // This OEM flag preselects High no matter what the current values match.
+            // This OEM flag preselects High no matter what the current values match, and takes
+            // its cores and memory.
             if (Oem.Instance.SetDefaultPreferenceHigh)
             {
                 mInitialPerformanceSetting = PerformanceSetting.High;
+                UpdateUserSelectedCPURAM(PerformanceSetting.High);
             }
             else
             {
@@ -392,6 +394,10 @@ namespace BrilaLix.MultiInstanceManager
         {
             if (visible)
             {
+                // The custom boxes show the stored cores and memory, indexed as in
+                // ChangeDefaultCloneSettingForVM.
+                mCPUCombobox.SelectedIndex = mUserCPU - 1 < 0 ? 0 : mUserCPU - 1;
+                mRAMCombobox.SelectedIndex = Math.Max(0, (int)Math.Floor(mUserRAM / (double)oneGB - 1.0));
                 mCPURAMSelectionGrid.Visibility = System.Windows.Visibility.Visible;
             }
             else
@@ -407,9 +413,9 @@ namespace BrilaLix.MultiInstanceManager
             if (comboBox != null)
             {
                 // Selections made in code, such as in Init and ChangeDefaultCloneSettingForVM,
-                // arrive while the drop-down is closed and are ignored here. Only the user's picks
-                // update the stored values.
-                if (!comboBox.IsDropDownOpen)
+                // arrive while the drop-down is closed and the box has no keyboard focus, and are
+                // ignored here. Only the user's picks, by mouse or keys, update the stored values.
+                if (!comboBox.IsDropDownOpen && !comboBox.IsKeyboardFocusWithin)
                 {
                     return;
                 }
@@ -430,7 +436,7 @@ namespace BrilaLix.MultiInstanceManager
             ComboBox comboBox = sender as ComboBox;
             if (comboBox != null)
             {
-                if (!comboBox.IsDropDownOpen)
+                if (!comboBox.IsDropDownOpen && !comboBox.IsKeyboardFocusWithin)
                 {
                     return;
                 }
@@ -449,7 +455,7 @@ namespace BrilaLix.MultiInstanceManager
             ComboBox comboBox = sender as ComboBox;
             if (comboBox != null)
             {
-                if (!comboBox.IsDropDownOpen)
+                if (!comboBox.IsDropDownOpen && !comboBox.IsKeyboardFocusWithin)
                 {
                     return;
                 }
@@ -476,7 +482,7 @@ namespace BrilaLix.MultiInstanceManager
             ComboBox comboBox = sender as ComboBox;
             if (comboBox != null)
             {
-                if (!comboBox.IsDropDownOpen)
+                if (!comboBox.IsDropDownOpen && !comboBox.IsKeyboardFocusWithin)
                 {
                     return;
                 }
