@@ -29,7 +29,7 @@ namespace BrilaLix.MultiInstanceManager
         /// This field is static, so every instance of this control shares the last chosen initial
         /// setting.
         /// </summary>
-        private static PerformanceSetting mInitialPerformanceSetting = PerformanceSetting.Custom;
+        private static PerformanceSetting sInitialPerformanceSetting = PerformanceSetting.Custom;
 
         public NewInstancePerformanceSettings()
         {
@@ -152,7 +152,7 @@ namespace BrilaLix.MultiInstanceManager
                 // If the parse fails, totalMem is 0, so mMaxRam becomes 0 and is raised to mMinRam
                 // (600). If an exception is thrown instead, mMaxRam keeps its initial value of
                 // 1024.
-                var isValidTotalMem = int.TryParse(Convert.ToString(totalPhysicalMem, CultureInfo.InvariantCulture), out int totalMem);
+                int.TryParse(Convert.ToString(totalPhysicalMem, CultureInfo.InvariantCulture), out int totalMem);
 
                 mMaxRam = (int)(totalMem * 0.5);
                 if (mMaxRam <= mMinRam)
@@ -268,17 +268,17 @@ namespace BrilaLix.MultiInstanceManager
             // its cores and memory.
             if (Oem.Instance.SetDefaultPreferenceHigh)
             {
-                mInitialPerformanceSetting = PerformanceSetting.High;
+                sInitialPerformanceSetting = PerformanceSetting.High;
                 UpdateUserSelectedCPURAM(PerformanceSetting.High);
             }
             else
             {
-                mInitialPerformanceSetting = GetCurrentAssignedPerformanceSetting();
+                sInitialPerformanceSetting = GetCurrentAssignedPerformanceSetting();
             }
 
             CreateCPURAMComboBox();
 
-            if (mInitialPerformanceSetting == PerformanceSetting.Custom)
+            if (sInitialPerformanceSetting == PerformanceSetting.Custom)
             {
                 ToggleCPURAMGridVisibility(true);
             }
@@ -323,7 +323,7 @@ namespace BrilaLix.MultiInstanceManager
 
                 cpuComboBoxItem.Tag = setting;
                 mCPURAMComboBox.Items.Add(cpuComboBoxItem);
-                if (setting == mInitialPerformanceSetting)
+                if (setting == sInitialPerformanceSetting)
                 {
                     mCPURAMComboBox.SelectedItem = cpuComboBoxItem;
                 }
@@ -353,12 +353,12 @@ namespace BrilaLix.MultiInstanceManager
             {
                 mCPURAMCombinationDict[PerformanceSetting.High][PerformanceProperty.Memory] = mMaxRam;
             }
-            else if (mMaxRam >= 1024 && mMaxRam < 2048)
+            else if (mMaxRam >= oneGB && mMaxRam < 2048)
             {
                 mCPURAMCombinationDict[PerformanceSetting.High][PerformanceProperty.Memory] = mMaxRam;
                 mCPURAMCombinationDict[PerformanceSetting.Medium][PerformanceProperty.Memory] = mMaxRam;
             }
-            else if (mMaxRam < 1024)
+            else if (mMaxRam < oneGB)
             {
                 mCPURAMCombinationDict[PerformanceSetting.High][PerformanceProperty.Memory] = mMaxRam;
                 mCPURAMCombinationDict[PerformanceSetting.Medium][PerformanceProperty.Memory] = mMaxRam;
