@@ -32,7 +32,7 @@ namespace BrilaLix.MultiInstanceManager
 
         #endregion Variables
 
-        #region istance State
+        #region Instance State
         public enum InstanceState
         {
             Stopped,
@@ -432,11 +432,9 @@ namespace BrilaLix.MultiInstanceManager
                     }
                 }
             }));
-            {
-                updateThread.IsBackground = true;
-                updateThread.Start();
-                return updateThread;
-            }
+            updateThread.IsBackground = true;
+            updateThread.Start();
+            return updateThread;
         }
 
         /// <summary>
