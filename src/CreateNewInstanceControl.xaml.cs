@@ -54,7 +54,7 @@ namespace BrilaLix.MultiInstanceManager
             // The XAML already lists counts 1 to 5, so the list is rebuilt only when the batch
             // limit is larger. For example, a limit of 8 gives items 1 to 8, and a limit of 5 or
             // less keeps the XAML items.
-            if (Oem.Instance.MaxBatchInstanceCreationCount - 5 > 0)
+            if (Oem.Instance.MaxBatchInstanceCreationCount > 5)
             {
                 UpdateInstanceCreationCombobox(Oem.Instance.MaxBatchInstanceCreationCount);
             }
